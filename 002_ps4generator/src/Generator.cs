@@ -193,7 +193,7 @@ namespace ps4_generator
                     set.template.Load("application");
                     break;
                 case ProjectType.kDynamic:
-                    set.template.Load("dynamic");
+                    set.template.Load("shared");
                     break;
             }
             SetToolset(set);
