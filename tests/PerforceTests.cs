@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using cpg.utils;
+using Xunit;
+
+namespace tests
+{
+    public class PerforceTests
+    {
+        readonly ConcurrentQueue<string> log_ = new ConcurrentQueue<string>();
+        readonly string client_root_ = TestData.NewFolder();
+
+        /// <summary>
+        /// Points the p4 stand-in at a new server folder with one client and one depot file.
+        /// </summary>
+        Perforce NewPerforce()
+        {
+            string server = TestData.NewFolder();
+            Directory.CreateDirectory(Path.Combine(server, "clients"));
+            File.WriteAllText(Path.Combine(server, "clients", "dev_client"), client_root_);
+            Directory.CreateDirectory(Path.Combine(server, "depot", "src"));
+            File.WriteAllText(Path.Combine(server, "depot", "src", "main.cpp"), "int main() {}");
+            Environment.SetEnvironmentVariable("P4PORT", server);
+
+            var perforce = new Perforce();
+            perforce.ApplySettings(new ScmSettings { username = "dev" });
+            perforce.RedirectOutput((text, verbosity) => log_.Enqueue(text));
+            return perforce;
+        }
+
+        [Fact]
+        public void SynchUpdatesAFolderUnderAClientRoot()
+        {
+            var perforce = NewPerforce();
+            perforce.workspace_ = Path.Combine(client_root_, "game");
+            Directory.CreateDirectory(perforce.workspace_);
+
+            Assert.True(perforce.Synch());
+            Assert.Equal("int main() {}", File.ReadAllText(Path.Combine(perforce.workspace_, "src", "main.cpp")));
+        }
+
+        [Fact]
+        public void SynchRefusesAFolderUnderNoClientRoot()
+        {
+            var perforce = NewPerforce();
+            perforce.workspace_ = TestData.NewFolder();
+
+            Assert.False(perforce.Synch());
+            Assert.Contains("[Perforce] Folder not in client view", log_);
+        }
+    }
+}
