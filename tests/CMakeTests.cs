@@ -81,6 +81,16 @@ namespace tests
         }
 
         [Fact]
+        public void GenerateEndsWhenCMakeWritesMuchToStandardError()
+        {
+            var cmake = NewCMake(Generators.VS2017, TestData.NewFolder());
+
+            TestData.WithStandardErrorFlood("cmd.exe", "-Wdev", () => cmake.Generate());
+
+            Assert.True(done_.Wait(30000));
+        }
+
+        [Fact]
         public void MissingSourceFolderIsLogged()
         {
             var cmake = NewCMake(Generators.VS2017, TestData.NewFolder());

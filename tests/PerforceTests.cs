@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Threading.Tasks;
 using cpg.utils;
 using Xunit;
 
@@ -38,6 +39,19 @@ namespace tests
 
             Assert.True(perforce.Synch());
             Assert.Equal("int main() {}", File.ReadAllText(Path.Combine(perforce.workspace_, "src", "main.cpp")));
+        }
+
+        [Fact]
+        public void SynchEndsWhenP4WritesMuchToStandardError()
+        {
+            var perforce = NewPerforce();
+            perforce.workspace_ = client_root_;
+
+            TestData.WithStandardErrorFlood("p4", "sync", () =>
+            {
+                var synch = Task.Run(() => perforce.Synch());
+                Assert.True(synch.Wait(30000) && synch.Result);
+            });
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 
 namespace tests
@@ -19,6 +20,21 @@ namespace tests
                 File.Copy(file, target);
             }
             return to;
+        }
+
+        /// <summary>
+        /// Runs action with a wrapper of program first on PATH: when program's arguments hold word, it
+        /// writes 3000 lines to standard error, then hands on to program further down PATH.
+        /// </summary>
+        public static void WithStandardErrorFlood(string program, string word, Action action)
+        {
+            string folder = NewFolder(), wrapper = Path.Combine(folder, program), path = Environment.GetEnvironmentVariable("PATH");
+            File.WriteAllText(wrapper, "#!/usr/bin/env bash\n[[ \" $* \" == *\" " + word + " \"* ]] && yes 'warning: a message on standard error' | head -n 3000 >&2\n"
+                + "PATH=\"${PATH#*:}\" exec " + program + " \"$@\"\n");
+            Process.Start("chmod", "+x " + wrapper).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
+            try { action(); }
+            finally { Environment.SetEnvironmentVariable("PATH", path); }
         }
 
         public static string NewFolder()

@@ -266,6 +266,7 @@ namespace cpg.utils
                 process_.StartInfo = proc_info;
                 process_.Start();
                 process_.BeginOutputReadLine();
+                process_.BeginErrorReadLine();
             }
             else // put this one in the backlog
             {
@@ -275,9 +276,10 @@ namespace cpg.utils
 
         private void Process__Exited(object sender, EventArgs e)
         {
-            // Stops async reading before StartInfo is replaced and BeginOutputReadLine is called
-            // again for the next backlog entry.
+            // Stops async reading before StartInfo is replaced and BeginOutputReadLine and
+            // BeginErrorReadLine are called again for the next backlog entry.
             process_.CancelOutputRead();
+            process_.CancelErrorRead();
             
             // cmake finished so now let's start post generate 
 
@@ -326,6 +328,7 @@ namespace cpg.utils
                 backlog_.RemoveAt(0);
                 process_.Start();
                 process_.BeginOutputReadLine();
+                process_.BeginErrorReadLine();
             }
             else
                 OnGenerateDone?.Invoke(this, null);

@@ -123,8 +123,9 @@ namespace cpg.utils
 
             process_.StartInfo.Arguments = string.Format(cmd_format, Sanitize(scm_settings_.username), Sanitize(client), Sanitize(workspace_));
             process_.Start();
-            // Output is streamed to Log while this call blocks until p4 exits.
+            // Output and errors are streamed to Log while this call blocks until p4 exits.
             process_.BeginOutputReadLine();
+            process_.BeginErrorReadLine();
             process_.WaitForExit();
             return this.process_.ExitCode == 0;
         }
@@ -173,9 +174,10 @@ namespace cpg.utils
 
         private void Process__Exited(object sender, EventArgs e)
         {
-            // Ends async reading so the next Synch can call BeginOutputReadLine again on the same
-            // process.
+            // Ends async reading so the next Synch can call BeginOutputReadLine and
+            // BeginErrorReadLine again on the same process.
             this.process_.CancelOutputRead();
+            this.process_.CancelErrorRead();
         }
 
         private void OnOutputDataRecieved(object sender, DataReceivedEventArgs e)
