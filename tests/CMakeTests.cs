@@ -36,11 +36,8 @@ namespace tests
         [Fact]
         public void QueuedGenerateRunsCMakeTwiceThenConvertsForPs4AndRunsTheSteps()
         {
-            // cmake can't regenerate here, so the output holds the solution and the one project
-            // (utility) that a second conversion leaves as it is.
+            // cmake can't regenerate here, so the second conversion finds the projects converted.
             string output = TestData.CopyX64Solution();
-            foreach (string project in new[] { "app", "lib", "shared" })
-                Directory.Delete(Path.Combine(output, project), true);
             string trace = Path.Combine(TestData.NewFolder(), "trace");
             var cmake = NewCMake(Generators.VS2017, output, new PostGenerateStep { command = "touch " + trace });
 
@@ -61,6 +58,7 @@ namespace tests
             }
             Assert.Contains("Release|ORBIS", File.ReadAllText(Path.Combine(output, "x64.sln")));
             Assert.Contains("Debug|ORBIS", File.ReadAllText(Path.Combine(output, "ALL_BUILD.vcxproj")));
+            Assert.Contains("Debug|ORBIS", File.ReadAllText(Path.Combine(output, "app", "app.vcxproj")));
             Assert.True(SpinWait.SpinUntil(() => File.Exists(trace), 10000));
             Thread.Sleep(1000);
             Assert.Equal(1, done_count_);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -62,12 +63,20 @@ namespace tests
             Assert.Contains("Release|ORBIS = Release|ORBIS", solution);
         }
 
+        static string Edit(string dir, string name, Func<string, string> edit)
+        {
+            string path = Path.Combine(dir, name, name + ".vcxproj"), text = edit(File.ReadAllText(path));
+            File.WriteAllText(path, text);
+            return text;
+        }
+
         [Fact]
-        public void ProjectOfUnknownTypeIsLeftAsItWas()
+        public void ProjectsThatLackPartsAreLoggedAndLeftOrConverted()
         {
             string dir = TestData.CopyX64Solution();
-            string unknown = File.ReadAllText(Path.Combine(dir, "lib", "lib.vcxproj")).Replace("StaticLibrary", "Makefile");
-            File.WriteAllText(Path.Combine(dir, "lib", "lib.vcxproj"), unknown);
+            string unknown = Edit(dir, "lib", text => text.Replace("StaticLibrary", "Makefile"));
+            string no_out_dir = Edit(dir, "shared", text => text.Replace("<OutDir", "<IntDir").Replace("</OutDir>", "</IntDir>"));
+            Edit(dir, "app", text => text.Replace("<ClCompile>", "<Midl>").Replace("</ClCompile>", "</Midl>"));
             var log = new List<string>();
             var generator = new Generator();
             generator.SetLogFunc((message, verbosity) => log.Add(message));
@@ -76,6 +85,21 @@ namespace tests
 
             Assert.Equal(unknown, File.ReadAllText(Path.Combine(dir, "lib", "lib.vcxproj")));
             Assert.Contains("Unknown project type. Project not converted", log);
+            Assert.Equal(no_out_dir, File.ReadAllText(Path.Combine(dir, "shared", "shared.vcxproj")));
+            Assert.Contains("Debug|ORBIS", File.ReadAllText(Path.Combine(dir, "app", "app.vcxproj")));
+            Assert.Contains("Unable to find compile options or preproseccor definitions node", log);
+        }
+
+        [Fact]
+        public void LogForwardsWarningsAndErrorsButNotInfo()
+        {
+            var log = new List<int>();
+            new Generator().SetLogFunc((message, verbosity) => log.Add(verbosity));
+
+            foreach (var verbosity in new[] { Verbosity.Info, Verbosity.Warning, Verbosity.Error })
+                Generator.Log("message", verbosity);
+
+            Assert.Equal(new[] { (int)Verbosity.Warning, (int)Verbosity.Error }, log);
         }
     }
 }

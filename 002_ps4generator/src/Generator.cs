@@ -68,7 +68,7 @@ namespace ps4_generator
             Generator.log_string += s;
             // Lower enum values are more verbose, so with the level at Warning, Info messages are
             // not forwarded but Warning and Error are.
-            if(verbosity <= log_verbosity_)
+            if(verbosity >= log_verbosity_)
                 log_func_?.Invoke(s, (int)verbosity);   
         }
         public void SetLogFunc(LogDelegate log_func)
@@ -426,6 +426,8 @@ namespace ps4_generator
             attr = new_out_dir.Attributes.Append(set.template.CreateAttribute("Condition"));
 
             XmlNode cond_dir_win32 = ParseUtils.GetElementByAttributeValue(out_dir_conds, "Condition", "'$(Configuration)|$(Platform)'=='Debug|x64'");
+            if(cond_dir_win32 == null)
+                return false;
             XmlNode cond_dir_new = new_out_dir.AppendChild(set.template.ImportNode(cond_dir_win32, true));
             cond_dir_new.Attributes.GetNamedItem("Condition").Value = "'$(Configuration)|$(Platform)'=='Debug|ORBIS'";
 
@@ -435,6 +437,8 @@ namespace ps4_generator
             new_out_dir = new_out_dir.Clone();
 
             cond_dir_win32 = ParseUtils.GetElementByAttributeValue(out_dir_conds, "Condition", "'$(Configuration)|$(Platform)'=='Release|x64'");
+            if(cond_dir_win32 == null)
+                return false;
             cond_dir_new = new_out_dir.AppendChild(set.template.ImportNode(cond_dir_win32, true));
             cond_dir_new.Attributes.GetNamedItem("Condition").Value = "'$(Configuration)|$(Platform)'=='Release|ORBIS'";
 
@@ -505,7 +509,7 @@ namespace ps4_generator
         {
 
             XmlNode win32Node = ParseUtils.GetNodeByName(win32_compile_options.ChildNodes, "ClCompile");
-            XmlNode win32Def = ParseUtils.GetNodeByName(win32Node.ChildNodes, "PreprocessorDefinitions");
+            XmlNode win32Def = ParseUtils.GetNodeByName(win32Node?.ChildNodes, "PreprocessorDefinitions");
             bool ok = LogIf(win32Node == null || win32Def == null, "Unable to find compile options or preproseccor definitions node", Verbosity.Warning, new object[] { set.win32_document.BaseURI });
             if(ok)
             {
@@ -523,7 +527,7 @@ namespace ps4_generator
                 }
 
                 win32Node = ParseUtils.GetNodeByName(template_compile_options.ChildNodes, "ClCompile");
-                XmlNode ps4Def = win32Node == null ? null : ParseUtils.GetNodeByName(win32Node.ChildNodes, "PreprocessorDefinitions");
+                XmlNode ps4Def = win32Node == null ? null : ParseUtils.GetNodeByName(win32Node?.ChildNodes, "PreprocessorDefinitions");
                 if (ps4Def != null)
                     ps4Def.InnerText = ps4_defines;
             }
