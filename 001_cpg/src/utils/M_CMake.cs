@@ -148,7 +148,7 @@ namespace cpg.utils
                         var display = subkey.GetValue("DisplayName") as string;
                         if (display != null && display == "CMake")
                         {
-                            var folder = subkey.GetValue("InstallLocation").ToString();
+                            var folder = subkey.GetValue("InstallLocation") as string;
                             if (Directory.Exists(folder))
                             {
                                 // Plain concatenation, so this only yields a valid path when

@@ -80,9 +80,10 @@ namespace cpg.utils
                         int nameEnd = line.IndexOf("'", indStart);
                         int rootEnd = line.IndexOf("'", rootStart);
                         client_root = line.Remove(0, rootStart).Remove(rootEnd - rootStart);
-                        // Substring match, so the first client whose root appears anywhere in the
-                        // workspace path wins.
-                        if (workspace_.Contains(client_root)) // careful here might be more instances of this
+                        // The first client whose root is the workspace folder or holds it, in any
+                        // letter case, wins.
+                        string root = client_root.TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+                        if ((workspace_ + Path.DirectorySeparatorChar).StartsWith(root, StringComparison.OrdinalIgnoreCase)) // careful here might be more instances of this
                         {
                             client_name = line.Remove(0, indStart).Remove(nameEnd - indStart);
                             break;
@@ -147,7 +148,7 @@ namespace cpg.utils
                         var display = sub_key.GetValue("DisplayName") as string;
                         if (display != null && display == "Helix Core Apps")
                         {
-                            var folder = sub_key.GetValue("InstallLocation").ToString();
+                            var folder = sub_key.GetValue("InstallLocation") as string;
                             if (Directory.Exists(folder))
                             {
                                 perforce_folder_ = folder;
