@@ -50,7 +50,7 @@ namespace tests
             foreach (string run in runs)
             {
                 Assert.Contains("-T v141", run);
-                Assert.Contains("-G Visual Studio 15 2017 Win64 -Wdev -Wdepricated", run);
+                Assert.Contains("-G Visual Studio 15 2017 Win64 -Wdev -Wdeprecated", run);
                 Assert.Single(run.Split(' '), word => word.StartsWith("-Dplatform"));
                 Assert.Contains(" -Dplatform=PS4 ", run);
                 Assert.Contains(" -DUSE_A=ON ", run);

@@ -40,10 +40,10 @@ namespace ps4_generator {
 
         public static string ConvertWarningLevel(string msvc_warning_level)
         {
-            // All numbered levels /W0 to /W4 fall to NormalWarnings; only "/Wall" raises it, and
-            // anything unrecognised turns warnings off.
+            // Numbered levels /W1 to /W4 fall to NormalWarnings; only "/Wall" raises it, and /W0
+            // or anything unrecognised turns warnings off.
             switch(msvc_warning_level) {
-                case "/W0": return "NormalWarnings";
+                case "/W0": return "WarningsOff";
                 case "/W1": return "NormalWarnings";
                 case "/W2": return "NormalWarnings";
                 case "/W3": return "NormalWarnings";

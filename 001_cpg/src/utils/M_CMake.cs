@@ -134,7 +134,7 @@ namespace cpg.utils
             // Both flags are appended to every generate call after the -G generator argument, in
             // this order.
             default_arguments_.Add("-Wdev"); // show developer warnings
-            default_arguments_.Add("-Wdepricated"); // show depricated warnings
+            default_arguments_.Add("-Wdeprecated"); // show deprecated warnings
 
             // find path to cmake.exe
             foreach (var view in new[] { RegistryView.Registry64, RegistryView.Registry32 })
@@ -160,6 +160,8 @@ namespace cpg.utils
                         }
                     }
                 }
+                key.Dispose();
+                localMachine.Dispose();
             }
         }
         #endregion
@@ -317,6 +319,7 @@ namespace cpg.utils
                 process.StartInfo.Arguments = arguments;
                 process.Start();
             }
+            process.Dispose();
 
             // Step 3
             // act upon backlog to generate

@@ -58,6 +58,7 @@ namespace cpg.utils
             // Reads all output before WaitForExit so a full pipe can't block the child process.
             output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
+            process.Dispose();
 
             var lines = new List<string>(output.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries));
 
@@ -157,6 +158,8 @@ namespace cpg.utils
                         }
                     }
                 }
+                key.Dispose();
+                local_machine.Dispose();
             }
 
             process_ = new Process();
