@@ -527,7 +527,7 @@ namespace ps4_generator
                 }
 
                 win32Node = ParseUtils.GetNodeByName(template_compile_options.ChildNodes, "ClCompile");
-                XmlNode ps4Def = win32Node == null ? null : ParseUtils.GetNodeByName(win32Node?.ChildNodes, "PreprocessorDefinitions");
+                XmlNode ps4Def = win32Node == null ? null : ParseUtils.GetNodeByName(win32Node.ChildNodes, "PreprocessorDefinitions");
                 if (ps4Def != null)
                     ps4Def.InnerText = ps4_defines;
             }
