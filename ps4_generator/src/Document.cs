@@ -50,20 +50,20 @@ namespace ps4_generator
 
             // CustomBuild items that name CMakeLists.txt are dropped; every other CustomBuild with
             // an Include attribute is kept.
-            var s = this.GetElementsByTagName("CustomBuild");
+            var custom_builds = this.GetElementsByTagName("CustomBuild");
 
-            List<XmlNode> l = new List<XmlNode>();
-            foreach(XmlNode n in s)
+            List<XmlNode> kept = new List<XmlNode>();
+            foreach(XmlNode n in custom_builds)
             {
                 XmlNode res = null;
                 if((res = n.Attributes.GetNamedItem("Include")) != null)
                 {
                     if(!res.Value.Contains("CMakeLists.txt"))
-                        l.Add(n);
+                        kept.Add(n);
                 }
 
             }
-            custom_build_steps = l.ToArray();
+            custom_build_steps = kept.ToArray();
 
 
             // The result only reports whether the three property groups were found; includes and

@@ -220,12 +220,12 @@ namespace ps4_generator
         {
             // The project type is read from the first PropertyGroup labelled "Configuration";
             // later configurations are not consulted.
-            var res = ParseUtils.GetElementByAttributeValue(project.GetElementsByTagName("PropertyGroup"), "Label", "Configuration");
-            if (res == null)
+            var configuration = ParseUtils.GetElementByAttributeValue(project.GetElementsByTagName("PropertyGroup"), "Label", "Configuration");
+            if (configuration == null)
                 return ProjectType.kUnknown;
-            var res2 = ParseUtils.GetChildNode(res, "ConfigurationType");
+            var configuration_type = ParseUtils.GetChildNode(configuration, "ConfigurationType");
 
-            switch (res2.InnerText)
+            switch (configuration_type.InnerText)
             {
                 case "StaticLibrary":
                     return ProjectType.kStatic;
@@ -282,19 +282,19 @@ namespace ps4_generator
             return SetGUID(set) && SetIncludesAndCompiles(set) && SetCompileOptions(set) && SetOutputDirectory(set) && SetOutputDir(set) && Save(set);
         }
 
-        private bool SetWaningLevel(XmlNode win32_compile_options, XmlNode template_compile_options, WorkingSet set)
+        private bool SetWarningLevel(XmlNode win32_compile_options, XmlNode template_compile_options, WorkingSet set)
         {
             XmlNode node = ParseUtils.GetNodeByName(win32_compile_options.ChildNodes, "ClCompile");
             if (node == null)
             {
                 return false;
             }
-            XmlNode node2 = ParseUtils.GetNodeByName(node.ChildNodes, "WarningLevel");
-            XmlNode node3 = ParseUtils.GetNodeByName(node.ChildNodes, "TreatWarningAsError");
+            XmlNode warning_level = ParseUtils.GetNodeByName(node.ChildNodes, "WarningLevel");
+            XmlNode warnings_as_errors = ParseUtils.GetNodeByName(node.ChildNodes, "TreatWarningAsError");
 
             // A missing WarningLevel is treated as "/w", which converts to WarningsOff.
-            string  old_warning_value = (node2 != null ? node2.InnerText : "/w"),
-                    old_warnings_errors_value = (node3 != null ? node3.InnerText : "false");
+            string  old_warning_value = (warning_level != null ? warning_level.InnerText : "/w"),
+                    old_warnings_errors_value = (warnings_as_errors != null ? warnings_as_errors.InnerText : "false");
 
             string new_warning_value = Utils.ConvertWarningLevel(old_warning_value);
 
@@ -317,7 +317,7 @@ namespace ps4_generator
             if (set.win32_document.debug_properties != null)
             {
                 SetAdditionalIncludes(set.win32_document.debug_properties, set.template.debug_properties, set);
-                SetWaningLevel(set.win32_document.debug_properties, set.template.debug_properties, set);
+                SetWarningLevel(set.win32_document.debug_properties, set.template.debug_properties, set);
                 SetDefines(set.win32_document.debug_properties, set.template.debug_properties, set);
                 SetPcHProperties(set.win32_document.debug_properties, set.template.debug_properties, set);
             }
@@ -325,7 +325,7 @@ namespace ps4_generator
             if (set.win32_document.release_properties != null)
             {
                 SetAdditionalIncludes(set.win32_document.release_properties, set.template.release_properties, set);
-                SetWaningLevel(set.win32_document.release_properties, set.template.release_properties, set);
+                SetWarningLevel(set.win32_document.release_properties, set.template.release_properties, set);
                 SetDefines(set.win32_document.release_properties, set.template.release_properties, set);
                 SetPcHProperties(set.win32_document.release_properties, set.template.release_properties, set);
             }
@@ -422,8 +422,7 @@ namespace ps4_generator
             // Builds one PropertyGroup per configuration holding the source x64 OutDir with its
             // Condition switched to ORBIS; the group's own Condition attribute is added empty.
             XmlNode new_out_dir = set.template.CreateElement("PropertyGroup", set.xmlns);
-            XmlAttribute attr = set.template.CreateAttribute("Condition");
-            attr = new_out_dir.Attributes.Append(set.template.CreateAttribute("Condition"));
+            new_out_dir.Attributes.Append(set.template.CreateAttribute("Condition"));
 
             XmlNode cond_dir_win32 = ParseUtils.GetElementByAttributeValue(out_dir_conds, "Condition", "'$(Configuration)|$(Platform)'=='Debug|x64'");
             if(cond_dir_win32 == null)

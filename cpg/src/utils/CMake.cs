@@ -179,12 +179,12 @@ namespace cpg.utils
         {
             // Each argument is followed by a space, e.g. name "A" value "1" gives "\"-DA=1\" ".
             string result = "";
-            foreach (var m_variable in variables_)
+            foreach (var variable in variables_)
             {
                 string arg = "\"-D";
-                arg += Sanitize(m_variable.name);
+                arg += Sanitize(variable.name);
                 arg += "=";
-                arg += Sanitize(m_variable.current_value) + "\"";
+                arg += Sanitize(variable.current_value) + "\"";
                 result += arg + " ";
             }
             return result;
@@ -211,7 +211,7 @@ namespace cpg.utils
         public void Generate(string toolset="")
         {
             // first kickoff generation
-            string arguements = @"/C " + "\"" + "" + "\"" + this.cmake_path_ + "\"" + (string.IsNullOrEmpty(toolset)? "" : (" -T " + toolset));
+            string arguements = "/C \"\"" + this.cmake_path_ + "\"" + (string.IsNullOrEmpty(toolset)? "" : (" -T " + toolset));
             arguements += " \"" + this.source_directory_ + "\" ";
 
             ProcessStartInfo proc_info = new ProcessStartInfo();
@@ -309,7 +309,7 @@ namespace cpg.utils
             // Step 2 - do post generate steps
             Process process = new Process();
             process.StartInfo.FileName = "cmd.exe";
-            process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+            process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             // Each step's string becomes the cmd.exe arguments; steps are started one after
             // another without waiting for the previous one to end.
             foreach (var post_generate_step in post_generate_steps_)

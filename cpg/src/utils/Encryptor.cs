@@ -56,9 +56,9 @@ namespace cpg.utils
                 {
                     using (CryptoStream cs = new CryptoStream(ms, decryptor, CryptoStreamMode.Read))
                     {
-                        using (StreamReader sw = new StreamReader(cs))
+                        using (StreamReader sr = new StreamReader(cs))
                         {
-                            return sw.ReadToEnd();
+                            return sr.ReadToEnd();
                         }
                     }
                 }
@@ -73,14 +73,14 @@ namespace cpg.utils
             var deobfuscated_arr = resources.ResourceManager.GetObject("encription_key") as byte[];
 
             // convert back into the UTF8 char array
-            var derp = System.Text.Encoding.UTF8.GetChars(deobfuscated_arr);
+            var chars = System.Text.Encoding.UTF8.GetChars(deobfuscated_arr);
 
             // convert back into 16-bit array we started with
-            var tmp = new byte[derp.Length * 2];
-            for (int i = 0; i < derp.Length; i++)
+            var tmp = new byte[chars.Length * 2];
+            for (int i = 0; i < chars.Length; i++)
             {
-                tmp[i * 2 + 1] = (byte)((derp[i]) & 0xFF);
-                tmp[i * 2 + 0] = (byte)((derp[i]) >> 8);
+                tmp[i * 2 + 1] = (byte)(chars[i] & 0xFF);
+                tmp[i * 2 + 0] = (byte)(chars[i] >> 8);
             }
 
             // Needs at least 48 bytes (24 chars): the first 32 form the AES-256 key and the next

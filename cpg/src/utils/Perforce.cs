@@ -68,17 +68,17 @@ namespace cpg.utils
             {
                 client_root = "";
                 client_name = "";
-                int indStart = line.IndexOf("Name=");
+                int nameStart = line.IndexOf("Name=");
                 int rootStart = line.IndexOf("Root=");
-                if (indStart != -1 && rootStart != -1)
+                if (nameStart != -1 && rootStart != -1)
                 {
-                    indStart = line.IndexOf("'", indStart);
+                    nameStart = line.IndexOf("'", nameStart);
                     rootStart = line.IndexOf("'", rootStart);
-                    if (rootStart != -1 && indStart != -1)
+                    if (rootStart != -1 && nameStart != -1)
                     {
-                        indStart++; // jump forward
+                        nameStart++; // jump forward
                         rootStart++;
-                        int nameEnd = line.IndexOf("'", indStart);
+                        int nameEnd = line.IndexOf("'", nameStart);
                         int rootEnd = line.IndexOf("'", rootStart);
                         client_root = line.Remove(0, rootStart).Remove(rootEnd - rootStart);
                         // The first client whose root is the workspace folder or holds it, in any
@@ -86,7 +86,7 @@ namespace cpg.utils
                         string root = client_root.TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
                         if ((workspace_ + Path.DirectorySeparatorChar).StartsWith(root, StringComparison.OrdinalIgnoreCase)) // careful here might be more instances of this
                         {
-                            client_name = line.Remove(0, indStart).Remove(nameEnd - indStart);
+                            client_name = line.Remove(0, nameStart).Remove(nameEnd - nameStart);
                             break;
                         }
                     }
